@@ -8,6 +8,8 @@ using System.Management.Automation.Runspaces;
 using System.Collections.ObjectModel;
 using FIM.Extensions.Common.Library;
 using System.Collections;
+using exportEntries = FIM.XMA.exportEntries;
+using schemaUtils = FIM.XMA.schemaUtils;
 
 namespace FIM.PowershellMA.EZMA.FimSync_Ezma
 {
@@ -183,7 +185,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             // Fills the remote server and credentials that OpenRunSpace uses on the next line.
             populateConnectionProperties(configParameters);
 
-            myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword);
+            myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword, "Default");
 
         }
 
@@ -333,7 +335,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             populateConnectionProperties(configParameters);
 
             myPowerShell = PowerShell.Create();
-            myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword);
+            myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword, "Default");
             // Binds the script execution to the runspace just opened, local or remote.
             myPowerShell.Runspace = myRunSpace;
 
@@ -753,7 +755,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                 // Passing true allows the "Perform schema update localy" checkbox to force a local
                 // runspace for the schema script only.
                 populateConnectionProperties(configParameters,true);
-                myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword);
+                myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword, "Default");
                 util.AddScriptFromFile(mySchemaPSFile, ref myPowerShell);
 
                 ICollection<PSObject> results = null;
@@ -975,7 +977,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                     if (!string.IsNullOrEmpty(myRemoteServer))
                     {
                         //ping the server to see if it is reachable
-                        if (!myNetUtil.pingHost(myRemoteServer))
+                        if (!myNetUtil.pingHost(myRemoteServer, out _))
                         {
                             results.Code = Microsoft.MetadirectoryServices.ParameterValidationResultCode.Failure;
                             results.ErrorParameter = "RemoteServer error";

@@ -14,11 +14,15 @@ namespace FIM.XMA
         /// Hashtable.Add throws ArgumentException on a key already present, so the tables must not
         /// already hold this entry's attribute names, for example when reused across entries.
         /// </summary>
-        public void UpdateExportHashTables(CSEntryChange cs, ref string ModificationType, ref string dn, ref Hashtable ChangedAttributes, ref Hashtable AddAttributeValues, ref Hashtable RemovedAttributeValues)
+        public void UpdateExportHashTables(CSEntryChange cs, ref string ModificationType, ref string dn, ref Hashtable AnchorAttributes, ref Hashtable ChangedAttributes, ref Hashtable AddAttributeValues, ref Hashtable RemovedAttributeValues)
         {
             ModificationType = cs.ObjectModificationType.ToString();
             dn = cs.DN;
-                 
+
+            foreach (AnchorAttribute anchor in cs.AnchorAttributes)
+            {
+                AnchorAttributes.Add(anchor.Name, anchor.Value);
+            }
 
             foreach (string changedAttribute in cs.ChangedAttributeNames)
             {   
