@@ -186,6 +186,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             populateConnectionProperties(configParameters);
 
             myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword, "Default");
+            myPowerShell.Runspace = myRunSpace;
 
         }
 
@@ -756,6 +757,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                 // runspace for the schema script only.
                 populateConnectionProperties(configParameters,true);
                 myRunSpace = util.OpenRunSpace(myRemoteServer, myUserName, myPassword, "Default");
+                myPowerShell.Runspace = myRunSpace;
                 util.AddScriptFromFile(mySchemaPSFile, ref myPowerShell);
 
                 ICollection<PSObject> results = null;
@@ -987,7 +989,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                         //
                         // Verify username is defined
                         //
-                        if (string.IsNullOrEmpty(myUserName))
+                        if (string.IsNullOrEmpty(configParameters[myParamStrings.userName].Value))
                         {
                             results.Code = Microsoft.MetadirectoryServices.ParameterValidationResultCode.Failure;
                             results.ErrorParameter = myParamStrings.userName;
@@ -1064,7 +1066,6 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                     break;
                 
             }
-            results.Code = Microsoft.MetadirectoryServices.ParameterValidationResultCode.Success;
             return results;
         }
 
