@@ -178,8 +178,24 @@ namespace FIM.ECMA2.FileBased.Powershell
         //-------------------------------------------------------------------------
         public void ReadExportFile(KeyedCollection<string, ConfigParameter> configParameters, Schema types, ReadExportFileRunStep exportRunStep)
         {
+            // The engine's export data is written to the configured export file in the MA folder.
+            Encoding encoding;
+            switch (configParameters[myParamStrings.ExportEncoding].Value)
+            {
+                case "ASCII":
+                    encoding = Encoding.ASCII;
+                    break;
 
+                case "Unicode":
+                    encoding = Encoding.Unicode;
+                    break;
 
+                default:
+                    encoding = Encoding.UTF8;
+                    break;
+            }
+            string path = Path.Combine(MAUtils.MAFolder, configParameters[myParamStrings.ExportFile].Value);
+            File.WriteAllText(path, File.ReadAllText(exportRunStep.FilePath), encoding);
         }
 
         #endregion

@@ -1,8 +1,10 @@
 // Plays the FIM Synchronization Service's part for the management agents, so each of their jobs
 // can be run from the command line:
 //   SyncHost powershell <parameters|validate|schema|full-import|delta-import|export> ["Name=value" ...]
+//   SyncHost file <parameters|validate|full-import|delta-import|fullobject-import|export RUNFILE> ["Name=value" ...]
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.MetadirectoryServices;
 
@@ -17,22 +19,21 @@ namespace SyncHost
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: SyncHost powershell <step> [\"Name=value\" ...]");
+                Console.Error.WriteLine("usage: SyncHost powershell <step> [\"Name=value\" ...] | SyncHost file <step> [run file] [\"Name=value\" ...]");
                 return 2;
             }
             try
             {
-                var ma = new FIM.PowershellMA.EZMA.FimSync_Ezma.EzmaExtension();
-                var config = Configure(ma, args.Skip(2));
-                switch (args[1])
+                if (args[0] == "file")
                 {
-                    case "parameters": PrintParameters(ma, ma.Capabilities); break;
-                    case "validate": Validate(ma, config); break;
-                    case "schema": PrintSchema(GetSchema(ma, config)); break;
-                    case "full-import": Import(ma, config, OperationType.Full, true); break;
-                    case "delta-import": Import(ma, config, OperationType.Delta, true); break;
-                    case "export": Export(ma, config); break;
-                    default: throw new ArgumentException("unknown step " + args[1]);
+                    var fileMa = new FIM.ECMA2.FileBased.Powershell.EzmaExtension();
+                    bool export = args[1] == "export";
+                    RunFile(fileMa, args[1], export ? args[2] : null, Configure(fileMa, args.Skip(export ? 3 : 2)));
+                }
+                else
+                {
+                    var ma = new FIM.PowershellMA.EZMA.FimSync_Ezma.EzmaExtension();
+                    RunPowershell(ma, args[1], Configure(ma, args.Skip(2)));
                 }
                 return 0;
             }
@@ -41,6 +42,45 @@ namespace SyncHost
                 Console.Error.WriteLine("failed: " + ex.Message);
                 return 1;
             }
+        }
+
+        private static void RunPowershell(FIM.PowershellMA.EZMA.FimSync_Ezma.EzmaExtension ma, string step, ConfigParameterKeyedCollection config)
+        {
+            switch (step)
+            {
+                case "parameters": PrintParameters(ma, ma.Capabilities); break;
+                case "validate": Validate(ma, config, ConfigParameterPage.Connectivity, ConfigParameterPage.Global, ConfigParameterPage.Partition); break;
+                case "schema": PrintSchema(GetSchema(ma, config)); break;
+                case "full-import": Import(ma, config, OperationType.Full, true); break;
+                case "delta-import": Import(ma, config, OperationType.Delta, true); break;
+                case "export": Export(ma, config); break;
+                default: throw new ArgumentException("unknown step " + step);
+            }
+        }
+
+        private static void RunFile(FIM.ECMA2.FileBased.Powershell.EzmaExtension ma, string step, string runFile, ConfigParameterKeyedCollection config)
+        {
+            switch (step)
+            {
+                case "parameters": PrintParameters(ma, ma.Capabilities); break;
+                case "validate": Validate(ma, config, Pages); break;
+                case "full-import": WriteImportFile(ma, config, OperationType.Full); break;
+                case "delta-import": WriteImportFile(ma, config, OperationType.Delta); break;
+                case "fullobject-import": WriteImportFile(ma, config, OperationType.FullObject); break;
+                case "export":
+                    ma.ReadExportFile(config, Schema.Create(), new ReadExportFileRunStep(runFile));
+                    Console.WriteLine("written: " + Path.Combine(MAUtils.MAFolder, config["Export File"].Value));
+                    break;
+                default: throw new ArgumentException("unknown step " + step);
+            }
+        }
+
+        private static void WriteImportFile(IMAExtensible2FileImport ma, ConfigParameterKeyedCollection config, OperationType type)
+        {
+            string runFile = Path.GetTempFileName();
+            ma.WriteImportFile(config, Schema.Create(), new WriteImportFileRunStep(runFile, type));
+            Console.WriteLine("run file " + runFile + ":");
+            Console.Write(File.ReadAllText(runFile));
         }
 
         // As the engine does: every parameter defined on any page starts at its default, then the
@@ -89,9 +129,9 @@ namespace SyncHost
             }
         }
 
-        private static void Validate(IMAExtensible2GetParameters ma, ConfigParameterKeyedCollection config)
+        private static void Validate(IMAExtensible2GetParameters ma, ConfigParameterKeyedCollection config, params ConfigParameterPage[] pages)
         {
-            foreach (ConfigParameterPage page in new[] { ConfigParameterPage.Connectivity, ConfigParameterPage.Global, ConfigParameterPage.Partition })
+            foreach (ConfigParameterPage page in pages)
             {
                 ParameterValidationResult result = ma.ValidateConfigParameters(config, page);
                 Console.WriteLine(page + ": " + result.Code + (result.Code == ParameterValidationResultCode.Success ? "" : " [" + result.ErrorParameter + "] " + result.ErrorMessage));
