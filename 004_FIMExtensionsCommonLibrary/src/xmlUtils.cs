@@ -54,8 +54,8 @@ namespace FIM.Extensions.Common.Library {
                 {
                     el.InnerText = MAExportType;
                 }
-                // The finished document is not written out, so nothing ever appears at path.
                 root.AppendChild(el);
+                xDoc.Save(path);
             }
         }
 
