@@ -262,25 +262,24 @@ namespace WebUI
         /// <param name="mode"></param>
         public override void SwitchMode(ActivitySettingsPartMode mode)
         {
-            // The flag is passed straight through as the read-only value, so text boxes become
-            // read-only exactly when the mode is Edit. The check box and both drop-downs are not
+            // Text boxes are read-only outside Edit mode. The check box and both drop-downs are not
             // changed by this method.
             bool isEditMode = mode == ActivitySettingsPartMode.Edit;
 
-            SetTextBoxReadOnlyOption(txtTargetUpdateParameters, isEditMode);
-            SetTextBoxReadOnlyOption(txtReadTargetResourceIdParameter, isEditMode);
-            SetTextBoxReadOnlyOption(txtUpdateTargetResourceIdParameter, isEditMode);
-            SetTextBoxReadOnlyOption(txtPowershellParameters, isEditMode);
-            SetTextBoxReadOnlyOption(txtReadTargetActorID, isEditMode);
-            SetTextBoxReadOnlyOption(txtActorID_Update, isEditMode);
-            SetTextBoxReadOnlyOption(txtPowershellCmdLetScript, isEditMode);
-            SetTextBoxReadOnlyOption(txtPowershellCmdLetPlugins, isEditMode);
-            SetTextBoxReadOnlyOption(txtRemoteServer, isEditMode);
-            SetTextBoxReadOnlyOption(txtUserName, isEditMode);
-            SetTextBoxReadOnlyOption(txtUserPassword, isEditMode);
-            SetTextBoxReadOnlyOption(txtPSCredentialUserName, isEditMode);
-            SetTextBoxReadOnlyOption(txtPSCredentialPassword, isEditMode);
-            SetTextBoxReadOnlyOption(txteventLogName, isEditMode);
+            SetTextBoxReadOnlyOption(txtTargetUpdateParameters, !isEditMode);
+            SetTextBoxReadOnlyOption(txtReadTargetResourceIdParameter, !isEditMode);
+            SetTextBoxReadOnlyOption(txtUpdateTargetResourceIdParameter, !isEditMode);
+            SetTextBoxReadOnlyOption(txtPowershellParameters, !isEditMode);
+            SetTextBoxReadOnlyOption(txtReadTargetActorID, !isEditMode);
+            SetTextBoxReadOnlyOption(txtActorID_Update, !isEditMode);
+            SetTextBoxReadOnlyOption(txtPowershellCmdLetScript, !isEditMode);
+            SetTextBoxReadOnlyOption(txtPowershellCmdLetPlugins, !isEditMode);
+            SetTextBoxReadOnlyOption(txtRemoteServer, !isEditMode);
+            SetTextBoxReadOnlyOption(txtUserName, !isEditMode);
+            SetTextBoxReadOnlyOption(txtUserPassword, !isEditMode);
+            SetTextBoxReadOnlyOption(txtPSCredentialUserName, !isEditMode);
+            SetTextBoxReadOnlyOption(txtPSCredentialPassword, !isEditMode);
+            SetTextBoxReadOnlyOption(txteventLogName, !isEditMode);
         }
 
         /// <summary>
