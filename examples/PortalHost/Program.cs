@@ -58,9 +58,9 @@ namespace PortalHost
                 loaded.SwitchMode(args.Contains("--view") ? ActivitySettingsPartMode.View : ActivitySettingsPartMode.Edit);
                 Console.WriteLine("Title: " + loaded.Title);
                 string html = Path.GetFullPath("PowershellActivitySettings.html");
-                using (var writer = new HtmlTextWriter(new StreamWriter(html)))
+                using (var file = new StreamWriter(html))
                 {
-                    loaded.RenderControl(writer);
+                    loaded.RenderControl(new HtmlTextWriter(file));
                 }
                 Console.WriteLine("Page: " + html);
                 return 0;
