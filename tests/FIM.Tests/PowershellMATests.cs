@@ -54,7 +54,7 @@ namespace FIM.Tests
         }
 
         [Theory]
-        [InlineData("Schema File", "Schema File=", "Remote Server=srv")]
+        [InlineData("Schema File", "Schema File=")]
         [InlineData("RemoteServer error", "Enable remote powershell=1", "Remote Server=no-such-host.invalid", "User Name=admin")]
         [InlineData("User Name", "Enable remote powershell=1", "Remote Server=no-such-host.invalid", "User Name=")]
         public void ValidationFailures(string errorParameter, params string[] pairs)
