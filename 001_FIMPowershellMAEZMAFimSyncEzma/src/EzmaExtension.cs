@@ -405,7 +405,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                     change.ObjectType = (string)h[".objectType"];
                 }
                 // Update the modification type 
-                switch (h[".ObjectModificationType"].ToString().ToLower())
+                switch (h[".ObjectModificationType"]?.ToString().ToLower())
                 {
                     case "add":
                         change.ObjectModificationType = Microsoft.MetadirectoryServices.ObjectModificationType.Add;
@@ -446,7 +446,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                 //
                 // Set error if ObjectIModificationType is null
                 // 
-                if (change.ObjectModificationType.Equals(null))
+                if (!h.ContainsKey(".ObjectModificationType"))
                 {
                     change.ErrorCodeImport = Microsoft.MetadirectoryServices.MAImportError.ObjectModificationTypeMissing;
                 }
@@ -649,27 +649,34 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             }
 
 
-            // Every page appends to the same file, so entries from all pages and all runs
-            // accumulate in it.
-            using (var logFile = new System.IO.StreamWriter("C:\\psLog.txt", true)) {
-                foreach (var csentry in csentries) {
-                    logFile.WriteLine("DN = " + csentry.DN);
-                    logFile.WriteLine("ObjectModificationType = " + csentry.ObjectModificationType.ToString());
-                    logFile.WriteLine("ObjectType = " + csentry.ObjectType);
-                    foreach (var anchorAttr in csentry.AnchorAttributes) {
-                        logFile.WriteLine("AcnhorAttr:" + anchorAttr.Name + " = " + anchorAttr.Value);
-                    }
-                    foreach (var changedAttr in csentry.ChangedAttributeNames) {
-                        logFile.WriteLine("ChangedAttributeName:" + changedAttr);
-                    }
-                    foreach (var changedAttr in csentry.AttributeChanges) {
-                        foreach (var newValue  in changedAttr.ValueChanges) { 
-                            logFile.WriteLine(changedAttr.Name + " [" + newValue.ModificationType.ToString() + "] = " + newValue.Value.ToString());
+            // The first page of a run starts the file again and later pages append to it, so it
+            // holds the entries of the current run. It is only a debug aid, so a page does not
+            // fail because the file cannot be written.
+            try
+            {
+                using (var logFile = new System.IO.StreamWriter("C:\\psLog.txt", myImportLastCount > 0)) {
+                    foreach (var csentry in csentries) {
+                        logFile.WriteLine("DN = " + csentry.DN);
+                        logFile.WriteLine("ObjectModificationType = " + csentry.ObjectModificationType.ToString());
+                        logFile.WriteLine("ObjectType = " + csentry.ObjectType);
+                        foreach (var anchorAttr in csentry.AnchorAttributes) {
+                            logFile.WriteLine("AcnhorAttr:" + anchorAttr.Name + " = " + anchorAttr.Value);
                         }
+                        foreach (var changedAttr in csentry.ChangedAttributeNames) {
+                            logFile.WriteLine("ChangedAttributeName:" + changedAttr);
+                        }
+                        foreach (var changedAttr in csentry.AttributeChanges) {
+                            foreach (var newValue  in changedAttr.ValueChanges) { 
+                                logFile.WriteLine(changedAttr.Name + " [" + newValue.ModificationType.ToString() + "] = " + newValue.Value.ToString());
+                            }
 
+                        }
                     }
+                    logFile.Flush();
                 }
-                logFile.Flush();
+            }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
+            {
             }
 
 
@@ -724,7 +731,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             Microsoft.MetadirectoryServices.CloseImportConnectionResults returnInformation = new Microsoft.MetadirectoryServices.CloseImportConnectionResults();
             returnInformation.CustomData = "Import finished, closing powershell";
 
-            return new Microsoft.MetadirectoryServices.CloseImportConnectionResults();
+            return returnInformation;
         }
         #endregion
 
@@ -791,6 +798,8 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             }
             catch (Exception ex)
             {
+                if (myRunSpace != null) myRunSpace.Dispose();
+                if (myPowerShell != null) myPowerShell.Dispose();
                 EventLog.WriteEntry("FIM.Powershell.XMA", "Schema refresh failed with following error : " + System.Environment.NewLine + ex.Message, EventLogEntryType.Error);
                 return null;
             }

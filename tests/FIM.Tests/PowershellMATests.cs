@@ -114,6 +114,27 @@ namespace FIM.Tests
         }
 
         [Fact]
+        public void ImportLogHoldsTheLastRunAndCannotFailAPage()
+        {
+            const string script = "@{ '.objectType' = 'person'; '.ObjectModificationType' = 'Add'; id = 'u1' }";
+            string log = Path.GetFullPath("C:\\psLog.txt");
+            Import(OperationType.Full, script);
+            Import(OperationType.Full, script);
+            Assert.Single(File.ReadAllLines(log), line => line.StartsWith("DN = "));
+
+            File.Delete(log);
+            Directory.CreateDirectory(log);
+            try
+            {
+                Assert.Single(Import(OperationType.Full, script));
+            }
+            finally
+            {
+                Directory.Delete(log);
+            }
+        }
+
+        [Fact]
         public void MultiValuedInsertAndRemoveMergeIntoOneChange()
         {
             CSEntryChange entry = Import(OperationType.Delta,
