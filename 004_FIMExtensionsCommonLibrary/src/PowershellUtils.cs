@@ -31,13 +31,14 @@ namespace FIM.Extensions.Common.Library {
             PSCredential credential = CreatePSCredential(user, password);
 
             // Ensure that the scheme is correct
-            if (!host.ToLower().EndsWith(":5985/wsman"))
+            if (Uri.CheckHostName(host) != UriHostNameType.Unknown)
             {
-                // Any host not already ending in the WinRM HTTP port path gets it appended, so
-                // "srv01" becomes "srv01:5985/wsman" before the scheme is added.
+                // A bare host name or address gets the WinRM HTTP port path appended, so "srv01"
+                // becomes "srv01:5985/wsman" before the scheme is added; a given port, path or
+                // scheme is kept as it is.
                 host += ":5985/wsman";
             }
-            if (!host.ToLower().StartsWith("http://") && !host.StartsWith("https://"))
+            if (!host.ToLower().StartsWith("http://") && !host.ToLower().StartsWith("https://"))
             {
                 host = "HTTP://" + host;
             }
@@ -82,8 +83,16 @@ namespace FIM.Extensions.Common.Library {
             // Create the runspace and open it
             runspace = RunspaceFactory.CreateRunspace(connection);
             // Open connects to the remote host, so network or credential problems surface here as
-            // exceptions to the caller.
-            runspace.Open();
+            // exceptions to the caller, after the runspace is disposed.
+            try
+            {
+                runspace.Open();
+            }
+            catch
+            {
+                runspace.Dispose();
+                throw;
+            }
             return runspace;
         }
 
@@ -99,17 +108,16 @@ namespace FIM.Extensions.Common.Library {
         {
             if (!string.IsNullOrEmpty(plugins))
             {
-                // Names are split on commas with no trimming, so "A, B" passes " B" with its
-                // leading space to Add-PSSnapin.
+                // Names are split on commas and trimmed, so "A, B" passes "B" to Add-PSSnapin.
                 foreach (string plugin in plugins.Split(','))
                 {
                     using (PowerShell shell = PowerShell.Create())
                     {
                         shell.Runspace = runspace;
                         shell.AddCommand("Add-PSSnapin");
-                        shell.AddParameter("name", plugin);
-                        // Errors from Add-PSSnapin stay in this shell's error stream and are never
-                        // checked, so a snap-in that fails to load goes unreported here.
+                        shell.AddParameter("name", plugin.Trim());
+                        // A snap-in that fails to load stops the call with an exception.
+                        shell.AddParameter("ErrorAction", "Stop");
                         shell.Invoke();
                     }
                 }
@@ -143,8 +151,14 @@ namespace FIM.Extensions.Common.Library {
             try
             {
                 // Writes to the "Test" event source before every invoke; writing needs that source
-                // to exist or rights to create it, and a failure here is reported as an exception.
-                EventLog.WriteEntry("Test", "- Invoke as user : " + WindowsIdentity.GetCurrent().Name, EventLogEntryType.Information);
+                // to exist or rights to create it, and without them the script still runs.
+                try
+                {
+                    EventLog.WriteEntry("Test", "- Invoke as user : " + WindowsIdentity.GetCurrent().Name, EventLogEntryType.Information);
+                }
+                catch (Exception)
+                {
+                }
                 psResults = powershell.Invoke();    // Invoke the powershell script
                 // Errors are checked before warnings, so when both exist only the error text is
                 // returned.
@@ -193,8 +207,8 @@ namespace FIM.Extensions.Common.Library {
             }
             String psFile = fileName;
             String extensionsDir = Utils.ExtensionsDirectory;
-            // ".ps1" is appended with a case-sensitive test, so "run.PS1" becomes "run.PS1.ps1".
-            if (!psFile.EndsWith(".ps1"))
+            // ".ps1" is appended unless the name ends with it in any case, so "run.PS1" is kept.
+            if (!psFile.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 psFile += ".ps1";
             }

@@ -15,7 +15,7 @@ namespace FIM.Extensions.Common.Library
         {
             try
             {
-                Ping pingSender = new Ping ();
+                using Ping pingSender = new Ping ();
                 PingOptions options = new PingOptions ();
 
                 // Use the default Ttl value which is 128,

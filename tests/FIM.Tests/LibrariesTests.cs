@@ -98,6 +98,15 @@ namespace FIM.Tests
         }
 
         [Fact]
+        public void RemoteHostKeepsItsOwnPort()
+        {
+            var util = new FIM.Extensions.Common.Library.PowershellUtils();
+
+            // A well-formed endpoint reaches WinRM, which has no client library here.
+            Assert.Throws<System.Management.Automation.Remoting.PSRemotingTransportException>(() => util.OpenRunSpace("srv01:8080", "user", util.ConvertToSecureString("p"), "Default"));
+        }
+
+        [Fact]
         public void ResolvePSFileNameAddsTheExtensionAndFindsOnlyExistingFiles()
         {
             string path = Script("");
