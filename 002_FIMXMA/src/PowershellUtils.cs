@@ -35,16 +35,16 @@ namespace FIM.XMA
             //create credential, connectionuri and connectioninfo for remote commands
             cred = CreatePSCredential(user, password);
 
-            // if the host is a url without port (5985) add it 
-            if (!host.ToLower().EndsWith(":5985/wsman"))
+            // if the host is a name without port (5985) add it 
+            if (Uri.CheckHostName(host) != UriHostNameType.Unknown)
             {
-                // The port suffix is always appended unless the host already ends with it, so a
-                // host given with another port or path gets a second suffix.
+                // The port suffix is appended only to a bare host name or address; a host given
+                // with a scheme, port or path is kept as it is.
                 host = host + ":5985/wsman";
             }
 
             // Check url formatting
-            if (!host.ToLower().StartsWith("http://") && !host.StartsWith("https://"))
+            if (!host.ToLower().StartsWith("http://") && !host.ToLower().StartsWith("https://"))
             {
                     host = "HTTP://" + host;
             }
@@ -56,7 +56,15 @@ namespace FIM.XMA
             connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Default;
             
             runspace = RunspaceFactory.CreateRunspace(connectionInfo);
-            runspace.Open();
+            try
+            {
+                runspace.Open();
+            }
+            catch
+            {
+                runspace.Dispose();
+                throw;
+            }
             return runspace;
         }
 
@@ -68,18 +76,18 @@ namespace FIM.XMA
 
         /// <summary>
         /// Each comma-separated name is loaded by its own PowerShell instance on the shared
-        /// runspace. Spaces around the names are kept, and Invoke results and errors are not
-        /// checked, so a failed snap-in load goes unreported.
+        /// runspace. Spaces around the names are trimmed, and a failed snap-in load throws.
         /// </summary>
         public void AddPlugins(string plugins, ref Runspace runspace)
         {
             string[] pluginsArray = plugins.Split(',');
             foreach (string plugin in pluginsArray)
             {
-                PowerShell powershell = PowerShell.Create();
+                using PowerShell powershell = PowerShell.Create();
                 powershell.Runspace = runspace;
                 powershell.AddCommand("Add-PSSnapin");
-                powershell.AddParameter("name", plugin);
+                powershell.AddParameter("name", plugin.Trim());
+                powershell.AddParameter("ErrorAction", "Stop");
                 powershell.Invoke();
                 powershell.Dispose();
             }
@@ -167,9 +175,8 @@ namespace FIM.XMA
             string psName = fileName;
             string extensionpath = Utils.ExtensionsDirectory;
 
-            // The suffix check is case-sensitive, so "x.PS1" becomes "x.PS1.ps1", and "x.ps"
-            // becomes "x.ps.ps1".
-            if(!psName.EndsWith(".ps1"))
+            // The suffix check ignores case, so "x.PS1" is kept, and "x.ps" becomes "x.ps.ps1".
+            if(!psName.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 psName = psName + ".ps1";
             } 

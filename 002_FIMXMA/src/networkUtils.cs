@@ -15,7 +15,7 @@ namespace FIM.XMA
         {
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingOptions options = new PingOptions();
                 // With DontFragment set and a 32-byte payload, the packet fits any normal MTU, so
                 // fragmentation alone should not cause a failure.
