@@ -1,6 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web.UI;
 using System.Web.UI.WebControls;
 using FIMActivitiesLibrary;
 using Microsoft.IdentityManagement.WebUI.Controls;
@@ -91,6 +95,31 @@ namespace WebUI.Tests
             Assert.Equal("4 - Debug", shown["dataLoggingLevel"]);
             Assert.Equal("Basic", shown["dataAuthenticationMechanism"]);
             Assert.All(SavedAs, field => Assert.Equal(field.Key + " text", shown[field.Value]));
+        }
+
+        [Fact]
+        public void StoredPasswordsPostBackWhenNotRetyped()
+        {
+            page.RestoreSettings(Settings());
+            var html = new StringWriter();
+            page.RenderControl(new HtmlTextWriter(html));
+            // What the browser posts back: each input's name and value.
+            var posted = new NameValueCollection();
+            foreach (Match input in Regex.Matches(html.ToString(), "<input[^>]*>"))
+            {
+                posted[Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value] = Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value;
+            }
+
+            ActivitySettingsPart next = PortalHost.Program.LoadPage();
+            foreach (string id in new[] { "txtUserPassword", "txtPSCredentialPassword" })
+            {
+                var box = (TextBox)next.FindControl(id);
+                ((IPostBackDataHandler)box).LoadPostData(box.UniqueID, posted);
+            }
+            ActivitySettingsPartData saved = next.PersistSettings();
+
+            Assert.Equal("dataUserPassword value", saved["dataUserPassword"]);
+            Assert.Equal("dataPSCredentialPassword value", saved["dataPSCredentialPassword"]);
         }
 
         [Fact]

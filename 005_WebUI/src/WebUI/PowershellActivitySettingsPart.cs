@@ -527,6 +527,9 @@ namespace WebUI
             if (tb != null)
             {
                 tb.Text = text;
+                // A password box does not render its text, so the value is written out for the
+                // browser to post back; otherwise saving without retyping would clear it.
+                if (tb.TextMode == TextBoxMode.Password) tb.Attributes["value"] = text;
             } else tb.Text = "";
         }
 

@@ -47,15 +47,15 @@ namespace FIM.PS.Resources
                 PSCredential psCredentials = CreatePSCredential(user, password);
 
                 // Add the default port x does not like the WinRm on http default of :80
-                if (host.ToLower().EndsWith(":5985/wsman") == false)
+                if (Uri.CheckHostName(host) != UriHostNameType.Unknown)
                 {
-                    // Only the exact suffix ":5985/wsman" is recognised, so any other port or path
-                    // gets ":5985/wsman" appended after it.
+                    // Only a bare host name or address gets ":5985/wsman"; a given scheme, port
+                    // or path is kept as it is.
                     host = host + ":5985/wsman";
                 }
 
                 // Append the http string to the host
-                if (host.ToLower().StartsWith("http://") == false && host.StartsWith("https://") == false)
+                if (host.ToLower().StartsWith("http://") == false && host.ToLower().StartsWith("https://") == false)
                 {
                     host = "HTTP://" + host;
                 }
@@ -99,7 +99,15 @@ namespace FIM.PS.Resources
                 }
 
                 Runspace range = RunspaceFactory.CreateRunspace(connectionInfo);
-                range.Open();
+                try
+                {
+                    range.Open();
+                }
+                catch
+                {
+                    range.Dispose();
+                    throw;
+                }
 
                 return range;
             }
@@ -122,20 +130,20 @@ namespace FIM.PS.Resources
                 // Suggesting using a comma delimited string.
                 string[] pluginsArray = plugins.Split(',');
 
-                // Names are passed on exactly as split, with no trimming, so "a, b" requests " b".
-                // A failing Add-PSSnapin surfaces only if Invoke throws.
+                // Names are trimmed, so "a, b" requests "b". A failing Add-PSSnapin throws.
                 foreach (string plugin in pluginsArray)
                 {
                     // Add the Plugin
-                    PowerShell psAddPlugin = PowerShell.Create();
+                    using PowerShell psAddPlugin = PowerShell.Create();
                     psAddPlugin.Runspace = runspace;
 
                     psAddPlugin.AddCommand("Add-PSSnapin");
-                    psAddPlugin.AddParameter("name", plugin);
+                    psAddPlugin.AddParameter("name", plugin.Trim());
+                    psAddPlugin.AddParameter("ErrorAction", "Stop");
 
                     psAddPlugin.Invoke();
-                    // Each snap-in uses its own PowerShell instance, which is disposed while the
-                    // shared runspace stays open.
+                    // Each snap-in uses its own PowerShell instance, which is disposed, also when
+                    // Invoke throws, while the shared runspace stays open.
                     psAddPlugin.Dispose();
                 }
             }
