@@ -821,7 +821,6 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
                 //
                 // Build the capabilities 
                 //
-                var assemblyDirectory = Microsoft.MetadirectoryServices.Utils.ExtensionsDirectory;
                 Microsoft.MetadirectoryServices.MACapabilities myCapabilities = new Microsoft.MetadirectoryServices.MACapabilities();
                 myCapabilities.ObjectConfirmation = Microsoft.MetadirectoryServices.MAObjectConfirmation.Normal;
                 myCapabilities.ExportPasswordInFirstPass = true;
@@ -1092,7 +1091,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             myRemoteServer = null;
             myUserName = null;
             myPassword = null;
-            bool localSchemaUpdate = false;
+            bool forceLocalRunSpace = false;
 
             // Retrieve the remote network information
             bool remotePowershellEnabled = configParameters[myParamStrings.enableRemotePowershell].Value.Equals("1");
@@ -1101,7 +1100,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             // Retrive the remtoe/local selection for non schema assembly
             if (configParameters.Contains(myParamStrings.forceLocalRunSpace))
             {
-                localSchemaUpdate = configParameters[myParamStrings.forceLocalRunSpace].Value.Equals("1");
+                forceLocalRunSpace = configParameters[myParamStrings.forceLocalRunSpace].Value.Equals("1");
             }
 
 
@@ -1128,7 +1127,7 @@ namespace FIM.PowershellMA.EZMA.FimSync_Ezma
             
             // A checked "Run powershell localy" keeps import and export local even with remote
             // enabled.
-            if (localSchemaUpdate || !remotePowershellEnabled)
+            if (forceLocalRunSpace || !remotePowershellEnabled)
                 return;
 
 
