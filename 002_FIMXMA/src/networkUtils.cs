@@ -11,7 +11,7 @@ namespace FIM.XMA
     /// </summary>
     public class networkUtils
     {
-        public bool pingHost(string args)
+        public bool pingHost(string host)
         {
             try
             {
@@ -24,7 +24,7 @@ namespace FIM.XMA
                 byte[] buffer = Encoding.ASCII.GetBytes(data);
                 // 120 milliseconds, so a slow but reachable host reports false.
                 int timeout = 120;
-                PingReply reply = ping.Send(args, timeout, buffer, options);
+                PingReply reply = ping.Send(host, timeout, buffer, options);
                 if (reply.Status == IPStatus.Success)
                 {
                     return true;

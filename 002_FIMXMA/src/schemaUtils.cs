@@ -32,8 +32,7 @@ namespace FIM.XMA
             foreach (string key in hashtable.Keys)
             {
 
-                string keyVal = (string)key;
-                switch (keyVal.ToLower())
+                switch (key.ToLower())
                 {
                     case "objtype":
                         objecttype = hashtable[key].ToString();
@@ -58,8 +57,8 @@ namespace FIM.XMA
                 // Option keys are case-sensitive, and unknown keys are ignored. An option without
                 // '=' throws IndexOutOfRangeException, and anchor or multivalue must parse as
                 // "true" or "false" or Convert.ToBoolean throws FormatException.
-                string attribName = attrib.ToString();
-                string[] options = attribName.Split(',');
+                string attribDefinition = attrib.ToString();
+                string[] options = attribDefinition.Split(',');
                 foreach (string attribOption in options)
                 {
                     // set the options from the incoming attribute                    

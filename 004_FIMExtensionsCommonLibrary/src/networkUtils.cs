@@ -8,10 +8,9 @@ namespace FIM.Extensions.Common.Library
     public class networkUtils
     {
         /// <summary>
-        /// args is the host name or address to ping; errorMsg is null on success, otherwise the
-        /// reply status or exception message.
+        /// errorMsg is null on success, otherwise the reply status or exception message.
         /// </summary>
-        public bool pingHost(string args, out string errorMsg)
+        public bool pingHost(string host, out string errorMsg)
         {
             try
             {
@@ -28,7 +27,7 @@ namespace FIM.Extensions.Common.Library
                 // Timeout is in milliseconds, so a slow but reachable host can be reported as
                 // TimedOut.
                 int timeout = 120;
-                PingReply reply = pingSender.Send (args, timeout, buffer, options);
+                PingReply reply = pingSender.Send (host, timeout, buffer, options);
                 if (reply.Status == IPStatus.Success)
                 {
                     errorMsg = null;
