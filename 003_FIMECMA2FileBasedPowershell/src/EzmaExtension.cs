@@ -43,7 +43,7 @@ namespace FIM.ECMA2.FileBased.Powershell
 
             // import params
             public const string FullImportFile = "Full Import File";
-            public const string DeltaImportFile = "Full Import File";
+            public const string DeltaImportFile = "Delta Import File";
             public const string FullObjectImportFile = "Full Object Import File";
 
             // export params
@@ -97,16 +97,13 @@ namespace FIM.ECMA2.FileBased.Powershell
                     break;
 
                 case ConfigParameterPage.Global:
-                    // These names are written as literals and must stay equal to the keys read in
-                    // WriteImportFile; myParamStrings.DeltaImportFile holds "Full Import File", so
-                    // it cannot stand in for the "Delta Import File" literal here.
-                    parameters.Add(ConfigParameterDefinition.CreateStringParameter("Full Object Import File", ""));
-                    parameters.Add(ConfigParameterDefinition.CreateStringParameter("Full Import File", ""));
-                    parameters.Add(ConfigParameterDefinition.CreateStringParameter("Delta Import File", ""));
-                    parameters.Add(ConfigParameterDefinition.CreateStringParameter("Export File", ""));
+                    parameters.Add(ConfigParameterDefinition.CreateStringParameter(myParamStrings.FullObjectImportFile, ""));
+                    parameters.Add(ConfigParameterDefinition.CreateStringParameter(myParamStrings.FullImportFile, ""));
+                    parameters.Add(ConfigParameterDefinition.CreateStringParameter(myParamStrings.DeltaImportFile, ""));
+                    parameters.Add(ConfigParameterDefinition.CreateStringParameter(myParamStrings.ExportFile, ""));
                     // The drop-down offers the comma-separated choices ASCII, Unicode and UTF8,
                     // with UTF8 preselected.
-                    parameters.Add(ConfigParameterDefinition.CreateDropDownParameter("Export Encoding", myParamStrings.ExportEncodingOptions, false, myParamStrings.ExportEncodingDefaultOption));
+                    parameters.Add(ConfigParameterDefinition.CreateDropDownParameter(myParamStrings.ExportEncoding, myParamStrings.ExportEncodingOptions, false, myParamStrings.ExportEncodingDefaultOption));
                     break;
 
                 case ConfigParameterPage.RunStep:
@@ -151,17 +148,17 @@ namespace FIM.ECMA2.FileBased.Powershell
                     // The configured value is joined to the connector folder with a backslash, so
                     // a relative name such as "users.csv" resolves inside that folder; no check is
                     // made that the file exists.
-                    path = MAUtils.MAFolder + "\\" + configParameters["Full Import File"].Value;
+                    path = MAUtils.MAFolder + "\\" + configParameters[myParamStrings.FullImportFile].Value;
                     break;
 
                 case OperationType.FullObject:
-                    path = MAUtils.MAFolder + "\\" + configParameters["Full Object Import File"].Value;
+                    path = MAUtils.MAFolder + "\\" + configParameters[myParamStrings.FullObjectImportFile].Value;
                     break;
 
                 case OperationType.Delta:
                     // Keys here must match the Global page names exactly, because the collection
                     // indexer throws when a key is missing.
-                    path = MAUtils.MAFolder + "\\" + configParameters["Delta Import File"].Value;
+                    path = MAUtils.MAFolder + "\\" + configParameters[myParamStrings.DeltaImportFile].Value;
                     break;
 
                 default:
