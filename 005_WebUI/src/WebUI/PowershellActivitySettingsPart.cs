@@ -364,13 +364,13 @@ namespace WebUI
         /// <summary>
         /// AddCheckBox
         /// </summary>
-        /// <param name="lableText"></param>
+        /// <param name="labelText"></param>
         /// <param name="controlID"></param>
-        /// <param name="with"></param>
+        /// <param name="width"></param>
         /// <param name="value"></param>
-        /// <param name="ToolTip"></param>
+        /// <param name="toolTip"></param>
         /// <returns></returns>
-        private TableRow AddCheckBox(string lableText, string controlID, int with, bool value, string ToolTip)
+        private TableRow AddCheckBox(string labelText, string controlID, int width, bool value, string toolTip)
         {
             // Builds a label cell and a check box cell. The tooltip is placed on the cell, not on
             // the check box.
@@ -379,21 +379,21 @@ namespace WebUI
             TableCell newTextCell = new TableCell();
             Label newLabel = new Label();
             CheckBox newCheckBox = new CheckBox();
-            if (ToolTip != null)
+            if (toolTip != null)
             {
-                newTextCell.ToolTip = ToolTip;
+                newTextCell.ToolTip = toolTip;
             }
 
             newLabelCell.HorizontalAlign = HorizontalAlign.Left;
 
-            newLabel.Text = lableText;
+            newLabel.Text = labelText;
             newLabel.CssClass = LabelCssClass;
             newLabelCell.Controls.Add(newLabel);
 
             newCheckBox.ID = controlID;
             newCheckBox.CssClass = TextBoxCssClass;
             newCheckBox.Checked = value;
-            newCheckBox.Width = with;
+            newCheckBox.Width = width;
             newTextCell.Controls.Add(newCheckBox);
             
             newRow.Cells.Add(newLabelCell);
@@ -415,7 +415,7 @@ namespace WebUI
         /// <param name="hideText"></param>
         /// <param name="toolTip"></param>
         /// <returns></returns>
-        private System.Web.UI.WebControls.TableRow AddTableRowTextBox(string labelText, string controlID, int width, int maxLength, bool multiLine, string defaultValue, bool hideText, string toolTip, Color backColor)
+        private System.Web.UI.WebControls.TableRow AddTableRowTextBox(string labelText, string controlID, int width, int maxLength, bool multiLine, string defaultValue, bool hideText, string toolTip, Color borderColor)
         {
             System.Web.UI.WebControls.TableRow newRow = new System.Web.UI.WebControls.TableRow();
             System.Web.UI.WebControls.TableCell newLabelCell = new System.Web.UI.WebControls.TableCell();
@@ -442,9 +442,8 @@ namespace WebUI
                 newTextBox.Text = defaultValue;
             newTextBox.MaxLength = maxLength;
             newTextBox.Width = width;
-            // The colour argument goes to the border, not the background. Red marks the name,
-            // parameters and script rows.
-            newTextBox.BorderColor = backColor;
+            // Red marks the name, parameters and script rows.
+            newTextBox.BorderColor = borderColor;
             
             if (multiLine)
             {

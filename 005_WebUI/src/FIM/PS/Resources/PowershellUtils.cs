@@ -25,9 +25,9 @@ namespace FIM.PS.Resources
                 // Creates a default RunSpace so no need to create WinRm Connection
                 // MIM / FIM Service apparently have permissions to execute PowerShell scripts.
                 // However this should not be used in production or acceptance.
-                Runspace range = RunspaceFactory.CreateRunspace();
-                range.Open();
-                return range;
+                Runspace runspace = RunspaceFactory.CreateRunspace();
+                runspace.Open();
+                return runspace;
             }
             else
             {
@@ -98,18 +98,18 @@ namespace FIM.PS.Resources
                         break;
                 }
 
-                Runspace range = RunspaceFactory.CreateRunspace(connectionInfo);
+                Runspace runspace = RunspaceFactory.CreateRunspace(connectionInfo);
                 try
                 {
-                    range.Open();
+                    runspace.Open();
                 }
                 catch
                 {
-                    range.Dispose();
+                    runspace.Dispose();
                     throw;
                 }
 
-                return range;
+                return runspace;
             }
         }
 
