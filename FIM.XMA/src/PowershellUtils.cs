@@ -89,7 +89,6 @@ namespace FIM.XMA
                 powershell.AddParameter("name", plugin.Trim());
                 powershell.AddParameter("ErrorAction", "Stop");
                 powershell.Invoke();
-                powershell.Dispose();
             }
         }
 

@@ -36,8 +36,6 @@ namespace FIM.XMA
             {
                 ArrayList addedValues = new ArrayList();
                 ArrayList removedValues = new ArrayList();
-                addedValues.Clear();
-                removedValues.Clear();
                 
                 foreach(ValueChange vc in ac.ValueChanges)
                 {

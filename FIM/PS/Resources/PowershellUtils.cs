@@ -141,10 +141,9 @@ namespace FIM.PS.Resources
                     psAddPlugin.AddParameter("name", plugin.Trim());
                     psAddPlugin.AddParameter("ErrorAction", "Stop");
 
-                    psAddPlugin.Invoke();
                     // Each snap-in uses its own PowerShell instance, which is disposed, also when
                     // Invoke throws, while the shared runspace stays open.
-                    psAddPlugin.Dispose();
+                    psAddPlugin.Invoke();
                 }
             }
         }
